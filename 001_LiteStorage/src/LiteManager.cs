@@ -404,17 +404,15 @@ namespace LiteStorage {
         }
 
         /// <summary>
-        /// The count LiteDB returns is discarded, so this always returns 0.
+        /// Returns the count of rows that LiteDB removed.
         /// </summary>
-        public static int Delete(Query delQuery) {
+        public static int Delete(BsonExpression delQuery) {
             {
                 using (var liteDatabase = OpenLiteDatabase()) {
                     var collectionName = typeof(PO).Name;
                     var collection = liteDatabase.GetCollection<PO>(collectionName);
-                    collection.Delete(delQuery);
+                    return collection.DeleteMany(delQuery);
                 }
-
-                return 0;
             }
         }
 
@@ -468,7 +466,7 @@ namespace LiteStorage {
                 foreach (var key in keys) {
                     switch (key.KeyType) {
                         // Primary key is special index and mark as Unique value
-                        case ModelKeyType.KeyPrimary:
+                        case ModelKeyType.LKEY_GUID:
                             // This branch only assigns when the fresh Guid string is empty, which
                             // a Guid string never is, so primary keys are left as supplied.
                             if (key.PropertyType.Equals(typeof(string)) ||
@@ -482,7 +480,7 @@ namespace LiteStorage {
 
                             break;
 
-                        case ModelKeyType.KeyGenerator:
+                        case ModelKeyType.LKEY_BIG_OBJECTID:
                             var objId = ObjectId.NewObjectId().ToString();
                             Console.WriteLine("-----objId:" + objId);
                             if (typeof(string).Name.Equals(key.PropertyType.Name) ||
@@ -498,7 +496,7 @@ namespace LiteStorage {
 
                             break;
 
-                        case ModelKeyType.KeyIndex:
+                        case ModelKeyType.LKEY_INDEX:
                             if (!key.IsUnqiue) {
                                 collection.EnsureIndex(key.PropertyName, false);
                             }
@@ -548,7 +546,7 @@ namespace LiteStorage {
                     foreach (var key in keys) {
                         //Primary key is special index and mark as Unique value
                         switch (key.KeyType) {
-                            case ModelKeyType.KeyPrimary:
+                            case ModelKeyType.LKEY_GUID:
                                 if (key.PropertyType.Equals(typeof(string)) ||
                                     key.PropertyType.Equals(typeof(string))) {
                                     var val = Guid.NewGuid().ToString();
@@ -560,7 +558,7 @@ namespace LiteStorage {
 
                                 break;
 
-                            case ModelKeyType.KeyGenerator:
+                            case ModelKeyType.LKEY_BIG_OBJECTID:
                                 var objId = ObjectId.NewObjectId().ToString();
                                 Console.WriteLine("-----objId:" + objId);
                                 if (typeof(string).Name.Equals(key.PropertyType.Name) ||
@@ -574,7 +572,7 @@ namespace LiteStorage {
 
                                 break;
 
-                            case ModelKeyType.KeyIndex:
+                            case ModelKeyType.LKEY_INDEX:
                                 if (!key.IsUnqiue) {
                                     collection.EnsureIndex(key.PropertyName, false);
                                 }
