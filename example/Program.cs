@@ -34,5 +34,6 @@ File.WriteAllText("hello.txt", "hello attachment");
 var attachment = new Attachment("hello.txt");
 var stored = LiteManager<Attachment>.FindById(LiteManager<Attachment>.Insert(attachment));
 Console.WriteLine("attachment " + stored.SourceFileName + ", " + stored.DataLength + " bytes: " + System.Text.Encoding.UTF8.GetString(stored.AttachmentData));
+Console.WriteLine("saved to " + stored.SaveFile("hello-copy"));
 
 Console.WriteLine("upload task mode: " + new AutoUploadTask { TaskRunMode = TaskRunCycleMode.TRCM_CRON }.TaskModeName);

@@ -284,6 +284,10 @@ namespace LiteStorage {
                 return new PageInfo<PO>(0, 0);
             }
 
+            if (predicate == null) {
+                predicate = x => true;
+            }
+
             // Counts with the same predicate so DataTotal matches the filtered rows, not the whole
             // collection.
             var calTotal = CalculateTotal(predicate);
@@ -417,7 +421,7 @@ namespace LiteStorage {
         }
 
         /// <summary>
-        /// Only a zero Id is rejected; the result is always false even when a row is removed.
+        /// Only a zero Id is rejected; the result tells whether a row was removed.
         /// </summary>
         public static bool Delete(PO po) {
             if (po == null) {
@@ -437,11 +441,9 @@ namespace LiteStorage {
                 {
                     var collectionName = typeof(PO).Name;
                     var collection = liteDatabase.GetCollection<PO>(collectionName);
-                    collection.Delete(new BsonValue(delId));
+                    return collection.Delete(new BsonValue(delId));
                 }
             }
-
-            return false;
         }
 
 
@@ -597,10 +599,11 @@ namespace LiteStorage {
         }
 
         /// <summary>
-        /// Always returns false regardless of the password or setting.
+        /// True when pwd is the password this type opens its database with.
         /// </summary>
         public static bool ValidataPassword(string pwd) {
             if (EnablePassword) {
+                return Password == pwd;
             }
 
             return false;

@@ -60,6 +60,8 @@ namespace LiteStorage.Tests
             {
                 LiteManager<BaseStorModel>.SetPassword(DefaultPassword);
             }
+            Assert.True(LiteManager<LoginInfo>.ValidataPassword(DefaultPassword));
+            Assert.False(LiteManager<LoginInfo>.ValidataPassword("wrong"));
         }
 
         [Fact]
@@ -143,6 +145,7 @@ namespace LiteStorage.Tests
         [Fact]
         public void FindPage_GivesThePageAndTheFilteredTotals()
         {
+            LiteManager<SmsVerifyCodeHistory>.Delete(Query.GT("_id", 0));
             for (int i = 0; i < 5; i++)
             {
                 LiteManager<SmsVerifyCodeHistory>.Insert(new SmsVerifyCodeHistory { MobilePhone = "page", LastSendTime = i });
@@ -156,6 +159,11 @@ namespace LiteStorage.Tests
             var byInfo = LiteManager<SmsVerifyCodeHistory>.FindPage(x => x.MobilePhone == "page", new PageInfo<SmsVerifyCodeHistory>(1, 4));
             Assert.Equal(4, byInfo.Data.Count);
             Assert.Equal(2, byInfo.PageCout);
+
+            var all = LiteManager<SmsVerifyCodeHistory>.FindPage(null, 2, 2);
+            Assert.Equal(2, all.Data.Count);
+            Assert.Equal(5, all.DataTotal);
+            Assert.Equal(3, all.PageCout);
         }
 
         [Fact]
@@ -192,8 +200,9 @@ namespace LiteStorage.Tests
         {
             var gone = new LoginInfo { UserName = "delete-one" };
             LiteManager<LoginInfo>.Insert(gone);
-            LiteManager<LoginInfo>.Delete(gone);
+            Assert.True(LiteManager<LoginInfo>.Delete(gone));
             Assert.Null(LiteManager<LoginInfo>.FindById(gone.Id));
+            Assert.False(LiteManager<LoginInfo>.Delete(gone));
 
             LiteManager<LoginInfo>.Inserts(new List<LoginInfo> { new LoginInfo { UserName = "delete-a", AccessToken = "del" }, new LoginInfo { UserName = "delete-b", AccessToken = "del" } });
             Assert.Equal(2, LiteManager<LoginInfo>.Delete(Query.EQ("AccessToken", "del")));
@@ -231,6 +240,10 @@ namespace LiteStorage.Tests
             var stored = LiteManager<Attachment>.FindById(LiteManager<Attachment>.Insert(attachment));
             Assert.Equal(File.ReadAllBytes("attach.txt"), stored.AttachmentData);
             Assert.Equal(16, stored.DataLength);
+
+            string saved = stored.SaveFile("attach-copy");
+            Assert.Equal("attach-copy.txt", saved);
+            Assert.Equal(stored.AttachmentData, File.ReadAllBytes(saved));
         }
 
         [Fact]

@@ -67,8 +67,8 @@ namespace ViewModels.BaseModel
 
         /// <summary>
         /// The extension is added straight onto fileName, so it should hold the leading dot, as
-        /// FileInfo.Extension does. The method returns null on every path, and it writes nothing
-        /// when the data is empty.
+        /// FileInfo.Extension does. It returns the path it wrote, and null when the data is empty
+        /// and nothing is written.
         /// </summary>
         public string SaveFile(string fileName, string extName = null)
         {
@@ -94,7 +94,7 @@ namespace ViewModels.BaseModel
                 {
                     throw e;
                 }
-                return null;
+                return savedFile;
             }
             return null;
         }
