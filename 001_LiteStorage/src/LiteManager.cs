@@ -360,6 +360,7 @@ namespace LiteStorage {
                 }
             } catch (Exception exc) {
                 Console.WriteLine(exc.Message);
+                Logger.Error("Error-008", exc);
             }
 
             return total;
@@ -386,7 +387,8 @@ namespace LiteStorage {
 
         /// <summary>
         /// Upserts by Id: an existing positive Id updates, otherwise the object is inserted. This
-        /// costs an extra database open for the lookup.
+        /// costs an extra database open for the lookup. A failed update or insert returns
+        /// default(PO).
         /// </summary>
         public static PO Merge(PO po) {
             long id = GetId(po);
@@ -396,12 +398,16 @@ namespace LiteStorage {
                     return Update(po);
                 }
                 else {
-                    Insert(po);
+                    if (Insert(po) == 0) {
+                        return default(PO);
+                    }
                     return po;
                 }
             }
             else {
-                Insert(po);
+                if (Insert(po) == 0) {
+                    return default(PO);
+                }
             }
 
             return po;
@@ -469,11 +475,11 @@ namespace LiteStorage {
                     switch (key.KeyType) {
                         // Primary key is special index and mark as Unique value
                         case ModelKeyType.LKEY_GUID:
-                            // This branch only assigns when the fresh Guid string is empty, which
-                            // a Guid string never is, so primary keys are left as supplied.
+                            // Fills an empty string primary key with a generated id, so supplied
+                            // values are kept.
                             if (key.PropertyType.Equals(typeof(string)) ||
                                 key.PropertyType.Equals(typeof(string))) {
-                                var val = Guid.NewGuid().ToString();
+                                var val = key.Porperty.GetValue(po) as string;
                                 if (string.IsNullOrEmpty(val) || val.Length == 0) {
                                     var id = ObjectId.NewObjectId().ToString();
                                     key.Porperty.SetValue(po, id);
@@ -515,10 +521,11 @@ namespace LiteStorage {
 
                 try {
                     // AsInt64 assumes a numeric document id; a failed insert or non-numeric id
-                    // leaves the result at 0 and only writes to the console.
+                    // leaves the result at 0 and is logged.
                     result = collection.Insert(po).AsInt64;
                 } catch (Exception exc) {
                     Console.WriteLine("err01:" + exc.Message);
+                    Logger.Error("err01:", exc);
                 }
             }
 
@@ -551,7 +558,7 @@ namespace LiteStorage {
                             case ModelKeyType.LKEY_GUID:
                                 if (key.PropertyType.Equals(typeof(string)) ||
                                     key.PropertyType.Equals(typeof(string))) {
-                                    var val = Guid.NewGuid().ToString();
+                                    var val = key.Porperty.GetValue(po) as string;
                                     if (string.IsNullOrEmpty(val) || val.Length == 0) {
                                         var id = ObjectId.NewObjectId().ToString();
                                         key.Porperty.SetValue(po, id);
@@ -592,6 +599,7 @@ namespace LiteStorage {
                     result = collection.Insert(pos);
                 } catch (Exception exc) {
                     Console.WriteLine("err01:" + exc.Message);
+                    Logger.Error("err01:", exc);
                 }
             }
 

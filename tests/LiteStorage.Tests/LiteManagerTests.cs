@@ -71,6 +71,16 @@ namespace LiteStorage.Tests
             long id = LiteManager<LoginInfo>.Insert(login);
             Assert.True(id > 0);
             Assert.Equal(id, login.Id);
+
+            var keyed = new GuidKeyed();
+            Assert.True(LiteManager<GuidKeyed>.Insert(keyed) > 0);
+            Assert.False(string.IsNullOrEmpty(keyed.Code));
+        }
+
+        public class GuidKeyed : BaseStorModel
+        {
+            [ModelKey(true, ModelKeyType.LKEY_GUID)]
+            public string Code { get; set; }
         }
 
         [Fact]
@@ -117,6 +127,9 @@ namespace LiteStorage.Tests
             token.AccessToken = "second";
             LiteManager<OCAccessToken>.Merge(token);
             Assert.Equal("second", LiteManager<OCAccessToken>.FindById(token.Id).AccessToken);
+
+            LiteManager<LoginInfo>.Insert(new LoginInfo { UserName = "merge" });
+            Assert.Null(LiteManager<LoginInfo>.Merge(new LoginInfo { UserName = "merge" }));
         }
 
         [Fact]
@@ -247,9 +260,14 @@ namespace LiteStorage.Tests
         }
 
         [Fact]
-        public void Attachment_MissingFileGivesNull()
+        public void Attachment_MissingOrLockedFileGivesNull()
         {
             Assert.Null(new Attachment().LoadResourceFile("no-such-file.txt"));
+            File.WriteAllText("locked.txt", "locked");
+            using (new FileStream("locked.txt", FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.Null(new Attachment().LoadResourceFile("locked.txt"));
+            }
         }
 
         [Fact]
@@ -267,6 +285,12 @@ namespace LiteStorage.Tests
             var attachmentCopy = new Attachment(attachment);
             Assert.Equal("a.bin", attachmentCopy.SourceFileName);
             Assert.Equal(attachment.AttachmentData, attachmentCopy.AttachmentData);
+
+            var task = new AutoUploadTask { Id = 8, FixedCycle = 9 };
+            var taskCopy = new AutoUploadTask();
+            taskCopy.CopyValueFrom(task);
+            Assert.Equal(9, taskCopy.FixedCycle);
+            Assert.Equal(8, taskCopy.Id);
         }
 
         [Fact]
@@ -288,6 +312,8 @@ namespace LiteStorage.Tests
             try
             {
                 Assert.False(LiteManager<SmsVerifyCodeHistory>.Exists());
+                LiteManager<LoginInfo>.Insert(new LoginInfo { UserName = "logged" });
+                LiteManager<LoginInfo>.Insert(new LoginInfo { UserName = "logged" });
             }
             finally
             {
@@ -295,6 +321,7 @@ namespace LiteStorage.Tests
                 Console.SetOut(console);
             }
             Assert.Contains("ERROR LiteManager - Error-003", log.ToString());
+            Assert.Contains("ERROR LiteManager - err01", log.ToString());
         }
 
         [Fact]

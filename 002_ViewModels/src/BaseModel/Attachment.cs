@@ -46,19 +46,19 @@ namespace ViewModels.BaseModel
             this.SourceFileName = fileInfo.Name;
             this.ExtensionName = fileInfo.Extension;
             {
-                using (System.IO.FileStream pStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+                try
                 {
-                    try
+                    using (System.IO.FileStream pStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
                     {
                         int iLen = (int)pStream.Length;
                         AttachmentData = new byte[iLen];
                         pStream.Read(AttachmentData, 0, iLen);
                         DataLength = iLen;
-                    }catch(Exception e)
-                    {
-                        System.Console.WriteLine(e);
-                        return null;
                     }
+                }catch(Exception e)
+                {
+                    System.Console.WriteLine(e);
+                    return null;
                 }
                 return AttachmentData;
             }

@@ -46,9 +46,9 @@ namespace ViewModels.BaseModel
             return tmpObj;
         }
         /// <summary>
-        /// Copies each public instance property by reflection, so obj must be of this type or a
-        /// subtype; any failure is only logged, which can leave some properties copied and others
-        /// not.
+        /// Copies each public instance property that has a setter by reflection, so obj must be of
+        /// this type or a subtype; any failure is only logged, which can leave some properties
+        /// copied and others not.
         /// </summary>
         public void CopyValueFrom(object obj)
         {
@@ -62,7 +62,10 @@ namespace ViewModels.BaseModel
                 {
                     object v = _prop.GetValue(obj);
 
-                    _prop.SetValue(this, v);
+                    if (_prop.CanWrite)
+                    {
+                        _prop.SetValue(this, v);
+                    }
                 }
             }
             catch (Exception e)
