@@ -78,9 +78,7 @@ namespace LiteStorage {
         /// <returns></returns>
         public static LiteDatabase OpenLiteDatabase() {
             // Select file name and table name via himself
-            var liteDatabase = new LiteDatabase(GetCurrObjectDBFullName());
-
-            return liteDatabase;
+            return new LiteDatabase(GetCurrObjectDBFullName());
         }
 
         /// <summary>
@@ -113,9 +111,7 @@ namespace LiteStorage {
         /// Looks up a public property named exactly "Id"; returns null when the type has none.
         /// </summary>
         public static PropertyInfo GetIdPropByType(Type type) {
-            var info = type.GetProperty("Id");
-
-            return info;
+            return type.GetProperty("Id");
         }
 
         /// <summary>
@@ -176,7 +172,6 @@ namespace LiteStorage {
         /// stamped input is still returned.
         /// </summary>
         public static PO Update(PO po) {
-            PO updatePo = po;
             try {
                 using (var liteDatabase = OpenLiteDatabase()) {
                     var collectionName = typeof(PO).Name;
@@ -185,16 +180,14 @@ namespace LiteStorage {
                     // The timestamp is set on the caller's object before the write, so it stays
                     // changed even if the update matches nothing.
                     SetUpdate(po);
-                    if (collection.Update(po)) {
-                        updatePo = po;
-                    }
+                    collection.Update(po);
                 }
             } catch (Exception exc) {
                 Logger.Error("error-002:" + exc.Message, exc);
                 return default(PO);
             }
 
-            return updatePo;
+            return po;
         }
 
         public static List<PO> FindAll() {
@@ -417,12 +410,10 @@ namespace LiteStorage {
         /// Returns the count of rows that LiteDB removed.
         /// </summary>
         public static int Delete(BsonExpression delQuery) {
-            {
-                using (var liteDatabase = OpenLiteDatabase()) {
-                    var collectionName = typeof(PO).Name;
-                    var collection = liteDatabase.GetCollection<PO>(collectionName);
-                    return collection.DeleteMany(delQuery);
-                }
+            using (var liteDatabase = OpenLiteDatabase()) {
+                var collectionName = typeof(PO).Name;
+                var collection = liteDatabase.GetCollection<PO>(collectionName);
+                return collection.DeleteMany(delQuery);
             }
         }
 
@@ -431,10 +422,8 @@ namespace LiteStorage {
         /// </summary>
         public static bool Delete(PO po) {
             if (po == null) {
-                {
-                    Console.WriteLine("插入对象不能为空！");
-                    return false;
-                }
+                Console.WriteLine("插入对象不能为空！");
+                return false;
             }
 
             long delId = GetId(po);
@@ -444,11 +433,9 @@ namespace LiteStorage {
 
             using (var liteDatabase = OpenLiteDatabase())
             {
-                {
-                    var collectionName = typeof(PO).Name;
-                    var collection = liteDatabase.GetCollection<PO>(collectionName);
-                    return collection.Delete(new BsonValue(delId));
-                }
+                var collectionName = typeof(PO).Name;
+                var collection = liteDatabase.GetCollection<PO>(collectionName);
+                return collection.Delete(new BsonValue(delId));
             }
         }
 
@@ -459,10 +446,8 @@ namespace LiteStorage {
         /// </summary>
         public static long Insert(PO po) {
             if (po == null) {
-                {
-                    Console.WriteLine("插入对象不能为空！");
-                    return 0;
-                }
+                Console.WriteLine("插入对象不能为空！");
+                return 0;
             }
 
             long result = 0;
@@ -477,10 +462,9 @@ namespace LiteStorage {
                         case ModelKeyType.LKEY_GUID:
                             // Fills an empty string primary key with a generated id, so supplied
                             // values are kept.
-                            if (key.PropertyType.Equals(typeof(string)) ||
-                                key.PropertyType.Equals(typeof(string))) {
+                            if (key.PropertyType.Equals(typeof(string))) {
                                 var val = key.Porperty.GetValue(po) as string;
-                                if (string.IsNullOrEmpty(val) || val.Length == 0) {
+                                if (string.IsNullOrEmpty(val)) {
                                     var id = ObjectId.NewObjectId().ToString();
                                     key.Porperty.SetValue(po, id);
                                 }
@@ -491,12 +475,11 @@ namespace LiteStorage {
                         case ModelKeyType.LKEY_BIG_OBJECTID:
                             var objId = ObjectId.NewObjectId().ToString();
                             Console.WriteLine("-----objId:" + objId);
-                            if (typeof(string).Name.Equals(key.PropertyType.Name) ||
-                                typeof(string).Name.Equals(key.PropertyType.Name)) {
+                            if (typeof(string).Name.Equals(key.PropertyType.Name)) {
                                 var gVal = key.Porperty.GetValue(po) as string;
                                 // Fills a generated string key only when it is empty, so supplied
                                 // values are kept.
-                                if (string.IsNullOrEmpty(gVal) || gVal.Length == 0) {
+                                if (string.IsNullOrEmpty(gVal)) {
                                     var id = ObjectId.NewObjectId().ToString();
                                     key.Porperty.SetValue(po, id);
                                 }
@@ -538,10 +521,8 @@ namespace LiteStorage {
         /// </summary>
         public static long Inserts(List<PO> pos) {
             if (pos == null || pos.Count == 0) {
-                {
-                    Console.WriteLine("插入对象不能为空！");
-                    return 0;
-                }
+                Console.WriteLine("插入对象不能为空！");
+                return 0;
             }
 
             long result = 0;
@@ -556,10 +537,9 @@ namespace LiteStorage {
                         //Primary key is special index and mark as Unique value
                         switch (key.KeyType) {
                             case ModelKeyType.LKEY_GUID:
-                                if (key.PropertyType.Equals(typeof(string)) ||
-                                    key.PropertyType.Equals(typeof(string))) {
+                                if (key.PropertyType.Equals(typeof(string))) {
                                     var val = key.Porperty.GetValue(po) as string;
-                                    if (string.IsNullOrEmpty(val) || val.Length == 0) {
+                                    if (string.IsNullOrEmpty(val)) {
                                         var id = ObjectId.NewObjectId().ToString();
                                         key.Porperty.SetValue(po, id);
                                     }
@@ -570,10 +550,9 @@ namespace LiteStorage {
                             case ModelKeyType.LKEY_BIG_OBJECTID:
                                 var objId = ObjectId.NewObjectId().ToString();
                                 Console.WriteLine("-----objId:" + objId);
-                                if (typeof(string).Name.Equals(key.PropertyType.Name) ||
-                                    typeof(string).Name.Equals(key.PropertyType.Name)) {
+                                if (typeof(string).Name.Equals(key.PropertyType.Name)) {
                                     var gVal = key.Porperty.GetValue(po) as string;
-                                    if (string.IsNullOrEmpty(gVal) || gVal.Length == 0) {
+                                    if (string.IsNullOrEmpty(gVal)) {
                                         var id = ObjectId.NewObjectId().ToString();
                                         key.Porperty.SetValue(po, id);
                                     }
