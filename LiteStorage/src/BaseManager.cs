@@ -11,7 +11,7 @@ namespace LiteStorage {
 
                     if (db != null) {
 
-                        var colls = db.CollectionExists("BasicUser");
+                        db.CollectionExists("BasicUser");
                         return true;
                     }
                 }

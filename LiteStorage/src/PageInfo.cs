@@ -46,8 +46,7 @@ namespace LiteStorage {
                 long pageCount = 0;
                 if (PageSize > 0) {
                     pageCount = DataTotal / PageSize;
-                    bool check = (DataTotal % PageSize == 0) ? false : true;
-                    if (check) {
+                    if (DataTotal % PageSize != 0) {
                         pageCount++;
                     }
                 }

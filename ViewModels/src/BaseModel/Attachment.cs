@@ -45,24 +45,21 @@ namespace ViewModels.BaseModel
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(fileName);
             this.SourceFileName = fileInfo.Name;
             this.ExtensionName = fileInfo.Extension;
+            try
             {
-                try
+                using (System.IO.FileStream pStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
                 {
-                    using (System.IO.FileStream pStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
-                    {
-                        int iLen = (int)pStream.Length;
-                        AttachmentData = new byte[iLen];
-                        pStream.Read(AttachmentData, 0, iLen);
-                        DataLength = iLen;
-                    }
-                }catch(Exception e)
-                {
-                    System.Console.WriteLine(e);
-                    return null;
+                    int iLen = (int)pStream.Length;
+                    AttachmentData = new byte[iLen];
+                    pStream.Read(AttachmentData, 0, iLen);
+                    DataLength = iLen;
                 }
-                return AttachmentData;
+            }catch(Exception e)
+            {
+                System.Console.WriteLine(e);
+                return null;
             }
-
+            return AttachmentData;
         }
 
         /// <summary>

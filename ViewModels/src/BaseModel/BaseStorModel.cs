@@ -42,8 +42,7 @@ namespace ViewModels.BaseModel
         }
         public BaseStorModel Clone(BaseStorModel obj)
         {
-            BaseStorModel tmpObj = new BaseStorModel(obj);
-            return tmpObj;
+            return new BaseStorModel(obj);
         }
         /// <summary>
         /// Copies each public instance property that has a setter by reflection, so obj must be of
